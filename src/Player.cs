@@ -60,8 +60,9 @@ public class Player : MonoBehaviour
 
 	void ChangePlayerState(PlayerState newPlayerState)
 	{
-		// Entry effects such as sounds and sprites run only on an actual change of state.
-		if(newPlayerState == playerState)
+		// Entry effects such as sounds and sprites run only on an actual change of state; GameOver
+		// is final.
+		if(newPlayerState == playerState || playerState == PlayerState.GameOver)
 		{
 			return;
 		}
