@@ -313,13 +313,12 @@ public class Player : MonoBehaviour
 				// the same rotation.
 				myTransform.RotateAround(ropeTransform.position, Vector3.forward, a - myTransform.rotation.eulerAngles.z);
 
-				float ti = (springJoint.connectedAnchor - (Vector2)ropeTransform.position).magnitude;
-				float ti2 = currentRopeLength - ti; 
+				float overshootLength = currentRopeLength - thisRopeLength;
 
 				// rope puntkin is a weird bit that connects rope to the yoyo.
 				lineRenderer.SetPosition(1, springJoint.connectedAnchor);
 				lineRenderer.SetPosition(2, springJoint.connectedAnchor + (springJoint.connectedAnchor - (Vector2)ropeTransform.position).normalized * 0.1f);
-				lineRenderer.SetPosition(3, springJoint.connectedAnchor + ropeDirection * ti2);
+				lineRenderer.SetPosition(3, springJoint.connectedAnchor + ropeDirection * overshootLength);
 			}
 			// firing
 			else if(playerState == PlayerState.Firing)
