@@ -380,10 +380,10 @@ public class Player : MonoBehaviour
 
 	IEnumerator MoveToPosition(Vector2 position)
 	{
-		Vector2 j = position;
-		while((j = position - (Vector2)myTransform.position).sqrMagnitude > 0.01f)
+		Vector2 offset;
+		while((offset = position - (Vector2)myTransform.position).sqrMagnitude > 0.01f)
 		{
-			myTransform.Translate(Vector2.ClampMagnitude(j, Time.deltaTime * 2));
+			myTransform.Translate(Vector2.ClampMagnitude(offset, Time.deltaTime * 2));
 			yield return null;
 		}
 	}
