@@ -303,15 +303,15 @@ public class Player : MonoBehaviour
 					otherRopeEnd = springJoint.connectedAnchor;
 				}
 
-				Vector3 c = Vector3.Cross(ropeDirection, springJoint.connectedAnchor - (Vector2)ropeTransform.position);
-				float sign = Mathf.Sign(c.z);
+				Vector3 cross = Vector3.Cross(ropeDirection, springJoint.connectedAnchor - (Vector2)ropeTransform.position);
+				float sign = Mathf.Sign(cross.z);
 
 				float initialAngle = Vector2.Angle(ropeDirection, springJoint.connectedAnchor - (Vector2)ropeTransform.position);
-				float a = initialAngle * sign;
-				// Rotates by the difference to the target, so the final z angle equals a;
-				// eulerAngles.z runs 0 to 360 while a runs -180 to 180, and a 360 degree offset is
-				// the same rotation.
-				myTransform.RotateAround(ropeTransform.position, Vector3.forward, a - myTransform.rotation.eulerAngles.z);
+				float signedAngle = initialAngle * sign;
+				// Rotates by the difference to the target, so the final z angle equals signedAngle;
+				// eulerAngles.z runs 0 to 360 while signedAngle runs -180 to 180, and a 360 degree
+				// offset is the same rotation.
+				myTransform.RotateAround(ropeTransform.position, Vector3.forward, signedAngle - myTransform.rotation.eulerAngles.z);
 
 				float overshootLength = currentRopeLength - thisRopeLength;
 
